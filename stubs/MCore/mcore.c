@@ -339,7 +339,7 @@ int OpenMailbox(const char *fileName)
 				uint32_t v = g_array_index(list, uint32_t, i);
 				box->folders[i].id = value(&b, v, 0x00);
 				box->folders[i].parent = value(&b, v, 0x01);
-				box->folders[i].name = g_strdup(string(&b, v, 0x02) ? string(&b, v, 0x02) : "");
+				box->folders[i].name = g_strdup(string(&b, v, 0x02) ?: "");
 				box->folders[i].file = g_strdup(string(&b, v, 0x03));
 			}
 			result = OMS_NOERROR + boxCount;
