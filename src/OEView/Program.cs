@@ -77,7 +77,8 @@ namespace OEView
 		/// <param name="handle">The handle mailbox</param>
 		static void List(int handle)
 		{
-			for (int folderIdx = 0; folderIdx < LibWrap.GetFolderCount(handle); folderIdx++)
+			int count = LibWrap.GetFolderCount(handle);
+			for (int folderIdx = 0; folderIdx < count; folderIdx++)
 			{
 				FolderProp folder;
 				Check(LibWrap.GetFolderProp(handle, folderIdx, out folder));
@@ -116,7 +117,8 @@ namespace OEView
 			Console.WriteLine();
 			Console.WriteLine(body);
 
-			for (int attachIdx = 0; attachIdx < LibWrap.GetAttachCount(handle, folderIdx, mailIdx); attachIdx++)
+			int count = LibWrap.GetAttachCount(handle, folderIdx, mailIdx);
+			for (int attachIdx = 0; attachIdx < count; attachIdx++)
 			{
 				AttachProp attach;
 				Check(LibWrap.GetAttachProp(handle, folderIdx, mailIdx, attachIdx, out attach));

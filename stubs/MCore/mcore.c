@@ -264,11 +264,12 @@ static void count_attach(GMimeObject *parent, GMimeObject *part, gpointer data)
 		search->part = GMIME_PART(part);
 }
 
-static int attach_count(GMimeMessage *msg)
+/* Counts the mail's attachments and finds the one numbered wanted. */
+static AttachSearch attachments(GMimeMessage *msg, int wanted)
 {
-	AttachSearch search = { -1, 0, NULL };
+	AttachSearch search = { wanted, 0, NULL };
 	g_mime_message_foreach(msg, count_attach, &search);
-	return search.count;
+	return search;
 }
 
 /* Opens the mail and decodes its attachment. */
@@ -277,9 +278,7 @@ static int open_attach(int handle, int folder, int index, int attach, Mail *mail
 	int result = open_mail(handle, folder, index, mail);
 	if (result != OMS_OK)
 		return result;
-	AttachSearch search = { attach, 0, NULL };
-	g_mime_message_foreach(mail->msg, count_attach, &search);
-	if (!(mail->part = search.part))
+	if (!(mail->part = attachments(mail->msg, attach).part))
 		return OMS_NOATTACH;
 	GMimeStream *stream = g_mime_stream_mem_new();
 	g_mime_data_wrapper_write_to_stream(g_mime_part_get_content(mail->part), stream);
@@ -428,7 +427,7 @@ int GetMailProp(int handle, int folder, int index, MailProp *prop)
 		addresses(g_mime_message_get_bcc(msg), prop->BCCNames, prop->BCCAddresses);
 		put(prop->Subject, g_mime_message_get_subject(msg));
 		prop->NewsGroup = g_mime_object_get_header(GMIME_OBJECT(msg), "Newsgroups") != NULL;
-		prop->HasAttach = attach_count(msg) > 0;
+		prop->HasAttach = attachments(msg, -1).count > 0;
 		prop->Size = mail.text->len;
 		filetime(&mail.b, mail.item, 0x02, prop->CreateDate);
 		filetime(&mail.b, mail.item, 0x12, prop->RecvDate);
@@ -504,7 +503,7 @@ int GetMail(int handle, int folder, int index, char *buffer)
 int GetAttachCount(int handle, int folder, int index)
 {
 	Mail mail;
-	int count = open_mail(handle, folder, index, &mail) == OMS_OK ? attach_count(mail.msg) : 0;
+	int count = open_mail(handle, folder, index, &mail) == OMS_OK ? attachments(mail.msg, -1).count : 0;
 	close_mail(&mail);
 	RETURN(count);
 }
