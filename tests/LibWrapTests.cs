@@ -109,7 +109,7 @@ namespace Tests
 			int length;
 			Assert.Equal((0, 1), (LibWrap.GetAttachCount(handle, 1, 0), LibWrap.GetAttachCount(handle, 1, 1)));
 			Assert.Equal(Errors.OMS_OK, LibWrap.GetAttachProp(handle, 1, 1, 0, out attach));
-			Assert.Equal(("data.bin", 0, 5L), (attach.FileName, attach.Number, attach.Size));
+			Assert.Equal(("../data.bin", 0, 5L), (attach.FileName, attach.Number, attach.Size));
 			Assert.Equal(Errors.OMS_OK, LibWrap.GetAttachLength(handle, 1, 1, 0, out length));
 			byte[] file = new byte[length];
 			Assert.Equal(Errors.OMS_OK, LibWrap.GetAttach(handle, 1, 1, 0, file));

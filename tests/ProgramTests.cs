@@ -41,7 +41,7 @@ namespace Tests
 				Assert.Equal(0, code);
 				Assert.Contains("To: dave@example.com; erin@example.com", output);
 				Assert.Contains("See the file.", output);
-				Assert.Contains("Attachment: data.bin (5 bytes)", output);
+				Assert.Contains("Attachment: ../data.bin (5 bytes)", output);
 				Assert.Equal(new byte[] { 0, 1, 2, 3, 4 }, File.ReadAllBytes("data.bin"));
 			}
 			finally

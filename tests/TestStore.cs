@@ -21,7 +21,7 @@ namespace Tests
 			+ "Cc: Frank <frank@example.com>\r\nBcc: Gina <gina@example.com>\r\nSubject: =?UTF-8?B?UmVwb3J0?=\r\n"
 			+ "Newsgroups: alt.test\r\nMessage-ID: <2@example.com>\r\nMIME-Version: 1.0\r\n"
 			+ "Content-Type: multipart/mixed; boundary=\"b\"\r\n\r\n--b\r\nContent-Type: text/plain\r\n\r\nSee the file.\r\n"
-			+ "--b\r\nContent-Type: application/octet-stream\r\nContent-Disposition: attachment; filename=\"data.bin\"\r\n"
+			+ "--b\r\nContent-Type: application/octet-stream\r\nContent-Disposition: attachment; filename=\"../data.bin\"\r\n"
 			+ "Content-Transfer-Encoding: base64\r\n\r\nAAECAwQ=\r\n--b--\r\n";
 
 		public static readonly DateTime Created = new DateTime(2004, 5, 6, 7, 8, 9, DateTimeKind.Utc);

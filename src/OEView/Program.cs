@@ -127,7 +127,7 @@ namespace OEView
 				Check(LibWrap.GetAttachLength(handle, folderIdx, mailIdx, attachIdx, out size));
 				byte[] file = new byte[size];
 				Check(LibWrap.GetAttach(handle, folderIdx, mailIdx, attachIdx, file));
-				File.WriteAllBytes(attach.FileName, file);
+				File.WriteAllBytes(Path.GetFileName(attach.FileName), file);
 			}
 		}
 	}
