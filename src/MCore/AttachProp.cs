@@ -10,7 +10,7 @@ namespace MCore
 		/// <summary>
 		/// Имя файла аттача
 		/// </summary>
-		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=262)]
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=MConstants.MSTRING_LENGTH)]
 		public string FileName;
 		
 		/// <summary>
